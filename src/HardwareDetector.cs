@@ -282,6 +282,7 @@ namespace NorsaRel
                         if (!string.IsNullOrEmpty(model)) line.Append(model.Trim());
                         line.Append($"  大小：{sizeGB}GB");
                         if (!string.IsNullOrEmpty(busDesc)) line.Append($"  接口：{busDesc}");
+                        if (!string.IsNullOrEmpty(mediaDesc)) line.Append($"  介质：{mediaDesc}");
                         parts.Add(line.ToString());
                         index++;
                     }
@@ -345,9 +346,9 @@ namespace NorsaRel
             return code switch
             {
                 0 => "未指定",
-                1 => "HDD",
-                2 => "SSD",
-                3 => "SCM",
+                3 => "HDD",
+                4 => "SSD",
+                5 => "SCM",
                 _ => $"未知({code})",
             };
         }

@@ -144,6 +144,7 @@ Capacity=not a number
 [root\Microsoft\Windows\Storage:MSFT_PhysicalDisk]
 DeviceId=0
 BusType=17
+MediaType=4
 [root\Microsoft\Windows\Storage:MSFT_PhysicalDisk]
 DeviceId=1
 BusType=99
@@ -166,7 +167,7 @@ Index=2
             Assert.Equal(new[]
             {
                 string.Join(NewLine,
-                    "硬盘1：Samsung SSD 980 PRO 1TB  大小：1000.2GB  接口：NVMe",
+                    "硬盘1：Samsung SSD 980 PRO 1TB  大小：1000.2GB  接口：NVMe  介质：SSD",
                     "硬盘2：Odd Disk  大小：120GB  接口：未知(99)",
                     "硬盘3：ST2000DM008  大小：2000.4GB  接口：IDE"),
             }, Details(items, "硬盘"));
