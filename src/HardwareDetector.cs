@@ -166,7 +166,7 @@ namespace NorsaRel
                     {
                         string capacity = GetProperty(obj, "Capacity");
                         string speed = GetProperty(obj, "Speed");
-                        string bankLabel = GetProperty(obj, "Manufacturer");
+                        string manufacturer = GetProperty(obj, "Manufacturer");
                         string partNumber = GetProperty(obj, "PartNumber");
                         string memoryType = GetProperty(obj, "MemoryType");
                         string configuredClockSpeed = GetProperty(obj, "ConfiguredClockSpeed");
@@ -187,8 +187,8 @@ namespace NorsaRel
                         else if (!string.IsNullOrEmpty(speed))
                             stick.Append($"  频率：{speed}MHz");
                         // "Unknown" is treated the same as an empty value.
-                        if (!string.IsNullOrEmpty(bankLabel) && bankLabel != "Unknown")
-                            stick.Append($"  品牌：{bankLabel}");
+                        if (!string.IsNullOrEmpty(manufacturer) && manufacturer != "Unknown")
+                            stick.Append($"  品牌：{manufacturer}");
                         if (!string.IsNullOrEmpty(partNumber) && partNumber != "Unknown")
                             stick.Append($"  型号：{partNumber.Trim()}");
                         sticks.Add(stick.ToString());
