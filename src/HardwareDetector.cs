@@ -432,8 +432,8 @@ namespace NorsaRel
             var map = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
             try
             {
-                string classGuid = @"SYSTEM\ControlSet001\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}";
-                using var root = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(classGuid);
+                string displayClassKeyPath = @"SYSTEM\ControlSet001\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}";
+                using var root = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(displayClassKeyPath);
                 if (root == null) return map;
 
                 foreach (string subKeyName in root.GetSubKeyNames())
