@@ -553,12 +553,12 @@ namespace NorsaRel
                             continue;
 
                         string mfr = DecodeWmiString(obj, "ManufacturerName");
-                        string uf = DecodeWmiString(obj, "UserFriendlyName");
+                        string friendlyName = DecodeWmiString(obj, "UserFriendlyName");
                         string pcode = DecodeWmiString(obj, "ProductCodeID");
 
                         // When there is no friendly name, the product code is shown as the model.
-                        if (string.IsNullOrEmpty(uf)) uf = pcode;
-                        monitorNames.Add((mfr, uf));
+                        if (string.IsNullOrEmpty(friendlyName)) friendlyName = pcode;
+                        monitorNames.Add((mfr, friendlyName));
                     }
                 }
                 catch { /* WMI WmiMonitorID 可能不可用 */ }
